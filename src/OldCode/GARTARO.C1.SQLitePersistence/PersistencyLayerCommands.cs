@@ -6,7 +6,7 @@ using System.Data.SQLite;
 using System.Drawing;
 using System.Linq;
 using GARTARO.C1.Common;
-using GARTARO.C1.Common.Native.Logging;
+using GARTARO.C1.Core.Interfaces;
 using GARTARO.C1.Core;
 using GARTARO.C1.Core.ImageSource;
 using GARTARO.C1.Core.LensModel;

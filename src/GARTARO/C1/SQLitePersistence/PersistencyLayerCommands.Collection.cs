@@ -10,7 +10,6 @@ using GARTARO.C1.Core.ModelEntities.Files;
 using GARTARO.C1.Core.ModelEntities.Internals.Collections;
 using GARTARO.C1.Core.ModelEntities.ModelEntitiesErrors;
 using GARTARO.C1.Core.ModelEntities.Persistency;
-using GARTARO.C1.Core.ModelEntities.Persistency.Statements;
 
 using GARTARO.C1.Framework;
 
@@ -329,7 +328,7 @@ namespace GARTARO.C1.SQLitePersistence {
             if (argCountData == null) {
                 throw new ArgumentNullException("argCountData");
             }
-            if (!argCollectionType.GetInterfaces().Contains(typeof(ICollection))) {
+            if (!typeof(ICollection).IsAssignableFrom(argCollectionType)) {
                 throw new ArgumentException("argCollectionType has to be a collection: argCollectionType : " + argCollectionType.ToString());
             }
             SQLiteCommand tmpCountItemsCommand = null;

@@ -1,0 +1,10 @@
+using System;
+
+namespace GARTARO.ResharperAnnotations
+{
+    /// <summary>Marks a value that is never null.</summary>
+    [AttributeUsage(AttributeTargets.Parameter | AttributeTargets.Property | AttributeTargets.Field | AttributeTargets.Method | AttributeTargets.ReturnValue)]
+    public sealed class NotNullAttribute : Attribute
+    {
+    }
+}
