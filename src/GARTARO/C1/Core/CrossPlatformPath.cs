@@ -11,6 +11,7 @@ namespace GARTARO.C1.Core
         private readonly bool mIgnoreCase;
         private string mDocumentFolder;
 
+        /// <param name="ignoreCase">Compare the path as a case-insensitive file system (Windows, macOS) does.</param>
         public CrossPlatformPath(string path, bool ignoreCase)
         {
             FullPath = Normalize(path);
