@@ -76,8 +76,8 @@ namespace GARTARO.C1.SQLitePersistence
             UpdateOrInsertValue(document.CaptureNamingTokenBasedFormat, mSelectCaptureNamingTokenBasedFormat, mUpdateCaptureNamingTokenBasedFormat, mInsertCaptureNamingTokenBasedFormat, null);
 
             //processing
-            UpdateOrInsertValue(document.OutputCounter, mSelectImportCounter, mUpdateProcessingCounter, mInsertProcessingCounter, null);
-            UpdateOrInsertValue(document.OutputCounterIncrement, mSelectImportCounterIncrement, mUpdateProcessingCounterIncrement, mInsertProcessingCounterIncrement, null);
+            UpdateOrInsertValue(document.OutputCounter, mSelectProcessingCounter, mUpdateProcessingCounter, mInsertProcessingCounter, null);
+            UpdateOrInsertValue(document.OutputCounterIncrement, mSelectProcessingCounterIncrement, mUpdateProcessingCounterIncrement, mInsertProcessingCounterIncrement, null);
 
             //Import
             UpdateOrInsertValue(document.ImportNamingCounter, mSelectImportCounter, mUpdateImportCounter, mInsertImportCounter, null);

@@ -24,7 +24,7 @@ namespace GARTARO.C1.SQLitePersistence
             mSelectCaptureCounter, mUpdateCaptureCounter, mInsertCaptureCounter, mSelectCaptureCounterIncrement, mUpdateCaptureCounterIncrement, mInsertCaptureCounterIncrement,
             mSelectCaptureNamingName, mUpdateCaptureNamingName, mInsertCaptureNamingName,
             mSelectCaptureNamingTokenBasedFormat, mUpdateCaptureNamingTokenBasedFormat, mInsertCaptureNamingTokenBasedFormat,
-            mUpdateProcessingCounter, mInsertProcessingCounter, mUpdateProcessingCounterIncrement, mInsertProcessingCounterIncrement,
+            mSelectProcessingCounter, mUpdateProcessingCounter, mInsertProcessingCounter, mSelectProcessingCounterIncrement, mUpdateProcessingCounterIncrement, mInsertProcessingCounterIncrement,
             mSelectImportCounter, mUpdateImportCounter, mInsertImportCounter, mSelectImportCounterIncrement, mUpdateImportCounterIncrement, mInsertImportCounterIncrement,
             mSelectSelectedRecipe, mUpdateSelectedRecipe, mInsertSelectedRecipe, mSelectEnabledRecipes, mInsertEnabledRecipe, mDeleteEnabledRecipe,
             m_selectPathLocations, m_insertPathLocation, m_updatePathLocation,
@@ -46,8 +46,8 @@ namespace GARTARO.C1.SQLitePersistence
             (mSelectCaptureCounterIncrement, mUpdateCaptureCounterIncrement, mInsertCaptureCounterIncrement) = ValueCommands("ZDOCUMENT", "ZCAPTURECOUNTERINCREMENT", "1");
             (mSelectCaptureNamingName, mUpdateCaptureNamingName, mInsertCaptureNamingName) = ValueCommands("ZDOCUMENT", "ZCAPTURENAMINGNAME", "1");
             (mSelectCaptureNamingTokenBasedFormat, mUpdateCaptureNamingTokenBasedFormat, mInsertCaptureNamingTokenBasedFormat) = ValueCommands("ZDOCUMENT", "ZCAPTURENAMINGTOKENBASEDFORMAT", "1");
-            (_, mUpdateProcessingCounter, mInsertProcessingCounter) = ValueCommands("ZDOCUMENT", "ZOUTPUTCOUNTER", "1");
-            (_, mUpdateProcessingCounterIncrement, mInsertProcessingCounterIncrement) = ValueCommands("ZDOCUMENT", "ZOUTPUTCOUNTERINCREMENT", "1");
+            (mSelectProcessingCounter, mUpdateProcessingCounter, mInsertProcessingCounter) = ValueCommands("ZDOCUMENT", "ZOUTPUTCOUNTER", "1");
+            (mSelectProcessingCounterIncrement, mUpdateProcessingCounterIncrement, mInsertProcessingCounterIncrement) = ValueCommands("ZDOCUMENT", "ZOUTPUTCOUNTERINCREMENT", "1");
             (mSelectImportCounter, mUpdateImportCounter, mInsertImportCounter) = ValueCommands("ZDOCUMENT", "ZIMPORTCOUNTER", "1");
             (mSelectImportCounterIncrement, mUpdateImportCounterIncrement, mInsertImportCounterIncrement) = ValueCommands("ZDOCUMENT", "ZIMPORTCOUNTERINCREMENT", "1");
 
