@@ -244,7 +244,7 @@ namespace GARTARO.C1.SQLitePersistence {
 
         public List<long> GetCacheCollections() {
             List<long> allCollections = new List<long>();
-            using (SQLiteDataReader tmpReader = mSelectCachelCollections.CO_ExecuteReader()) {
+            using (SQLiteDataReader tmpReader = mSelectCacheCollections.CO_ExecuteReader()) {
                 while (tmpReader.Read()) {
                     long tmpCollectionPK = SQLObjectConverter.GetInt(tmpReader["Z_PK"], -1);
                     allCollections.Add(tmpCollectionPK);

@@ -28,7 +28,7 @@ namespace GARTARO.C1.SQLitePersistence
             mSelectImportCounter, mUpdateImportCounter, mInsertImportCounter, mSelectImportCounterIncrement, mUpdateImportCounterIncrement, mInsertImportCounterIncrement,
             mSelectSelectedRecipe, mUpdateSelectedRecipe, mInsertSelectedRecipe, mSelectEnabledRecipes, mInsertEnabledRecipe, mDeleteEnabledRecipe,
             m_selectPathLocations, m_insertPathLocation, m_updatePathLocation,
-            mInsertCollection, mUpdateCollection, mDeleteCollection, mRenameCollectionFolderPath, m_selectFolderLocationFromCollectionPk, mSelectCollections, mSelectCachelCollections,
+            mInsertCollection, mUpdateCollection, mDeleteCollection, mRenameCollectionFolderPath, m_selectFolderLocationFromCollectionPk, mSelectCollections, mSelectCacheCollections,
             mInsertSelection, mSelectSelection, mDeleteSelection, mSelectVariantInCollectionLinks, mDeleteVariantCollectionLinks, mDeleteImageCollectionLinks,
             m_countCatalogAllImagesCollectionItems, mCountItemsInCollectionsForProject, m_countCatalogFolderCollectionItems, m_countInCatalogCollectionItems,
             m_countCatalogTrashCollectionItems, mCountItemsForCollectionsThatUseImageInCollectionLinks, m_selectAllFolderCollectionCounts, m_selectAllFolderCollectionContentIds;
@@ -66,7 +66,7 @@ namespace GARTARO.C1.SQLitePersistence
             mRenameCollectionFolderPath = Prepare(Update("ZCOLLECTION", "ZFOLDERLOCATION") + " WHERE Z_PK = @Z_PK");
             m_selectFolderLocationFromCollectionPk = Prepare("SELECT ZFOLDERLOCATION FROM ZCOLLECTION WHERE Z_PK = @Z_PK");
             mSelectCollections = Prepare("SELECT * FROM ZCOLLECTION WHERE ZDOCUMENT = @ZDOCUMENT");
-            mSelectCachelCollections = Prepare("SELECT Z_PK FROM ZCOLLECTION WHERE ZDOCUMENT = -1");
+            mSelectCacheCollections = Prepare("SELECT Z_PK FROM ZCOLLECTION WHERE ZDOCUMENT = -1");
 
             mInsertSelection = Prepare(Insert("Z_SELECTEDVARIANTS", "ZSELECTEDINCOLLECTIONS, ZSELECTEDVARIANTS"));
             mSelectSelection = Prepare("SELECT ZSELECTEDVARIANTS FROM Z_SELECTEDVARIANTS WHERE ZSELECTEDINCOLLECTIONS = @ZSELECTEDINCOLLECTIONS");
