@@ -190,7 +190,7 @@ namespace GARTARO.C1.SQLitePersistence
             {
                 while (reader.Read())
                 {
-                    var pk = (int)SQLObjectConverter.GetInt(reader["Z_PK"], -1L);
+                    var pk = SQLObjectConverter.GetInt(reader["Z_PK"], -1L);
 
                     var win = SQLObjectConverter.GetString(reader["ZWINROOT"]);
                     var mac = SQLObjectConverter.GetString(reader["ZMACROOT"]);
@@ -225,8 +225,7 @@ namespace GARTARO.C1.SQLitePersistence
 
                 cmd.Parameters["Z_ENT"].Value = GetEntityID(nameof(PathLocation));
                 cmd.Parameters["ZWINROOT"].Value = root;
-                var macRoot = name.Replace(System.IO.Path.DirectorySeparatorChar, '/');
-                cmd.Parameters["ZMACROOT"].Value = macRoot;
+                cmd.Parameters["ZMACROOT"].Value = name.Replace(System.IO.Path.DirectorySeparatorChar, '/');
                 cmd.Parameters["ZRELATIVEPATH"].Value = relativePath;
                 cmd.Parameters["ZISRELATIVE"].Value = isRelativePath ? 1 : 0;
                 cmd.Parameters["ZVOLUME"].Value = volumeName;
@@ -273,8 +272,7 @@ namespace GARTARO.C1.SQLitePersistence
 
                 dbCommand.Parameters["Z_PK"].Value = databaseFolderLocationData.DatabaseId;
                 dbCommand.Parameters["ZWINROOT"].Value = root;
-                var macRoot = name?.Replace(System.IO.Path.DirectorySeparatorChar, '/') ?? String.Empty;
-                dbCommand.Parameters["ZMACROOT"].Value = macRoot;
+                dbCommand.Parameters["ZMACROOT"].Value = name?.Replace(System.IO.Path.DirectorySeparatorChar, '/') ?? String.Empty;
                 dbCommand.Parameters["ZRELATIVEPATH"].Value = relativePath;
                 dbCommand.Parameters["ZISRELATIVE"].Value = isRelativePath ? 1 : 0;
                 dbCommand.Parameters["ZVOLUME"].Value = volumeName;
