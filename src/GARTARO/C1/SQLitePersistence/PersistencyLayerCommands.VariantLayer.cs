@@ -45,9 +45,9 @@ namespace GARTARO.C1.SQLitePersistence
                 case nameof(StyleBase.UUID): if (pps is Style s2) cmd.Parameters[vlfi.DatabaseKey].Value = s2.UUID.ToString("D"); else if (pps is CoreLocalAdjustmentsLayer && pps.TryGetValue<Guid>(nameof(StyleBase.UUID), out var u)) cmd.Parameters[vlfi.DatabaseKey].Value = u.ToString("D"); return;
                 case nameof(StyleBase.StyleSource): if (pps is Style s3) cmd.Parameters[vlfi.DatabaseKey].Value = s3.StyleSource; return;
                 case nameof(Style_V5.LensShiftXY): if (pps.TryGetValue<ImmutablePoint>(nameof(Style_V5.LensShiftXY), out var p)) cmd.Parameters[vlfi.DatabaseKey].Value = ImagePersistency.StrFloatPair_3(p.X, p.Y); return;
-                case nameof(Style_V5.BrushStyleUUID): if (pps.TryGetValue<Guid>(nameof(Style_V5.BrushStyleUUID), out var cp)) cmd.Parameters[vlfi.DatabaseKey].Value = cp.ToString("D"); return;
-                case nameof(Style_V6.LensRadialBlur): { if (ImagePersistency.LensRadialBlurPersistencyStr(pps) is { } LensRadialBlur && !string.IsNullOrEmpty(LensRadialBlur)) cmd.Parameters[vlfi.DatabaseKey].Value = LensRadialBlur; return; }
-                case "LensLightFalloff": { if (ImagePersistency.LensLightFallOffStr(pps) is { } LensLightFalloff && !string.IsNullOrEmpty(LensLightFalloff)) cmd.Parameters[vlfi.DatabaseKey].Value = LensLightFalloff; return; }
+                case nameof(Style_V5.BrushStyleUUID): if (pps.TryGetValue<Guid>(nameof(Style_V5.BrushStyleUUID), out var brushStyleUUID)) cmd.Parameters[vlfi.DatabaseKey].Value = brushStyleUUID.ToString("D"); return;
+                case nameof(Style_V6.LensRadialBlur): { if (ImagePersistency.LensRadialBlurPersistencyStr(pps) is { } lensRadialBlur && !string.IsNullOrEmpty(lensRadialBlur)) cmd.Parameters[vlfi.DatabaseKey].Value = lensRadialBlur; return; }
+                case "LensLightFalloff": { if (ImagePersistency.LensLightFallOffStr(pps) is { } lensLightFalloff && !string.IsNullOrEmpty(lensLightFalloff)) cmd.Parameters[vlfi.DatabaseKey].Value = lensLightFalloff; return; }
                 case nameof(Style_V6.LensRevisionId): if (pps.TryGetValue<Guid>(vlfi.VariantPropertyName, out var lensRevisionId)) cmd.Parameters[vlfi.DatabaseKey].Value = lensRevisionId.ToString("D").ToUpperInvariant(); return;
                 case nameof(Style_V5.LensId): if (pps.TryGetValue<Guid>(vlfi.VariantPropertyName, out var lensId)) cmd.Parameters[vlfi.DatabaseKey].Value = lensId.ToString("D").ToUpperInvariant(); return;
                 case nameof(Style_V6.GradationCurve): if (pps.TryGetValue<PointF[]>(vlfi.VariantPropertyName, out var gradationCurve)) cmd.Parameters[vlfi.DatabaseKey].Value = ImagePersistency.StrGradationCurve(gradationCurve); return;
@@ -79,7 +79,7 @@ namespace GARTARO.C1.SQLitePersistence
                     }
                 case nameof(Style_V18.LayerSelectPoint): if (pps.TryGetValue<PointF>(nameof(LayerBase.LayerSelectPoint), out var p2)) cmd.Parameters[vlfi.DatabaseKey].Value = ImagePersistency.StrPointF(p2); return;
                 case nameof(Style_V8.LensChromaFringing):
-                    { if (ImagePersistency.LensChromaFringingStr(pps) is { } LensChromaFringing && !string.IsNullOrEmpty(LensChromaFringing)) cmd.Parameters[vlfi.DatabaseKey].Value = LensChromaFringing; return; }
+                    { if (ImagePersistency.LensChromaFringingStr(pps) is { } lensChromaFringing && !string.IsNullOrEmpty(lensChromaFringing)) cmd.Parameters[vlfi.DatabaseKey].Value = lensChromaFringing; return; }
                 case nameof(Style_V6.GradationCurveBlue):
                 case nameof(Style_V6.GradationCurveGreen):
                 case nameof(Style_V6.GradationCurveRed):
@@ -99,7 +99,7 @@ namespace GARTARO.C1.SQLitePersistence
                 case nameof(Style_V5.TargetEnable): cmd.Parameters[vlfi.DatabaseKey].Value = 1; return;
                 case nameof(Style_V5.TargetShadow): if (ImagePersistency.XrgbToString(pps, nameof(Style_V5.TargetShadowRGB), nameof(Style_V5.TargetShadowR), nameof(Style_V5.TargetShadowG), nameof(Style_V5.TargetShadowB)) is { } ts && !string.IsNullOrWhiteSpace(ts)) cmd.Parameters[vlfi.DatabaseKey].Value = ts; return;
                 case nameof(Style_V5.TargetHighlight): if (ImagePersistency.XrgbToString(pps, nameof(Style_V5.TargetHighlightRGB), nameof(Style_V5.TargetHighlightR), nameof(Style_V5.TargetHighlightG), nameof(Style_V5.TargetHighlightB), 1f) is { } th && !string.IsNullOrWhiteSpace(th)) cmd.Parameters[vlfi.DatabaseKey].Value = th; return;
-                case nameof(Style_V5.LensOpticCenter): { if (pps.TryGetValue<ImmutablePoint>(nameof(Style_V5.LensOpticCenter), out var p3)) cmd.Parameters[vlfi.DatabaseKey].Value = $"{ImagePersistency.StrFloat6(p3.X)}|{ImagePersistency.StrFloat6(p3.Y)}"; else return; } return;
+                case nameof(Style_V5.LensOpticCenter): if (pps.TryGetValue<ImmutablePoint>(nameof(Style_V5.LensOpticCenter), out var p3)) cmd.Parameters[vlfi.DatabaseKey].Value = $"{ImagePersistency.StrFloat6(p3.X)}|{ImagePersistency.StrFloat6(p3.Y)}"; return;
                 case nameof(Style_V5.Highlight): if (ImagePersistency.XrgbToString(pps, nameof(Style_V5.HighlightRGB), nameof(Style_V5.HighlightR), nameof(Style_V5.HighlightG), nameof(Style_V5.HighlightB), 1f) is { } h && !string.IsNullOrWhiteSpace(h)) cmd.Parameters[vlfi.DatabaseKey].Value = h; return;
                 case nameof(Style_V5.Shadow): if (ImagePersistency.XrgbToString(pps, nameof(Style_V5.ShadowRGB), nameof(Style_V5.ShadowR), nameof(Style_V5.ShadowG), nameof(Style_V5.ShadowB)) is { } s && !string.IsNullOrWhiteSpace(s)) cmd.Parameters[vlfi.DatabaseKey].Value = s; return;
                 case nameof(Style_V5.FilmGrainType): if (pps.TryGetValue<FilmGrainType>(nameof(Style_V5.FilmGrainType), out var fgType)) cmd.Parameters[vlfi.DatabaseKey].Value = (int)fgType; return;
@@ -108,7 +108,7 @@ namespace GARTARO.C1.SQLitePersistence
                 case nameof(Style_V5.AllowCropOutsideOfImage): if (pps.TryGetValue<bool>(nameof(Style_V5.AllowCropOutsideOfImage), out var coo)) { cmd.Parameters[vlfi.DatabaseKey].Value = coo; } return;
                 case nameof(Style_V5.CropAspectRatioName): if (pps.TryGetValue<string>(nameof(Style_V5.CropAspectRatioName), out var crn)) cmd.Parameters[vlfi.DatabaseKey].Value = crn; return;
                 case nameof(Style_V6.CorrespondingPoints): if (pps.TryGetValue<ImmutableList<CorrespondingPoint>>(nameof(Style_V6.CorrespondingPoints), out var pts)) cmd.Parameters[vlfi.DatabaseKey].Value = ImagePersistency.CorrespondingPointsStr(pts); return;
-                case nameof(Style_V7.FilmCurve): if (pps.TryGetValue<string>(nameof(Style_V7.FilmCurve), out var gfi) && !string.IsNullOrWhiteSpace(gfi)) cmd.Parameters[vlfi.DatabaseKey].Value = gfi; return;
+                case nameof(Style_V7.FilmCurve): if (pps.TryGetValue<string>(nameof(Style_V7.FilmCurve), out var filmCurve) && !string.IsNullOrWhiteSpace(filmCurve)) cmd.Parameters[vlfi.DatabaseKey].Value = filmCurve; return;
                 #endregion
                 #region Custom string properties
                 case nameof(Style_V5.ChromaticAberrationCustom): if (pps.TryGetValue<ChromaticAberration>(vlfi.VariantPropertyName, out var cac)) cmd.Parameters[vlfi.DatabaseKey].Value = ImagePersistency.StrChromaticAberration(cac); return;
@@ -122,7 +122,7 @@ namespace GARTARO.C1.SQLitePersistence
                 case nameof(Style_V5.UnsharpMaskMethod): if (pps.TryGetValue<UsmMethod>(nameof(Style_V5.UnsharpMaskMethod), out var usm)) cmd.Parameters[vlfi.DatabaseKey].Value = 0; return;
                 #endregion
             }
-            object? value = null;
+            object value = null;
             switch (vlfi.Type)
             {
                 case DbType.Boolean:
